@@ -86,18 +86,14 @@ namespace ELLEDEX.Framework.Common
 
         public TValue GetValue(TKey key)
         {
-            // Another thread may remove the key between this check and the read, in which case the
-            // indexer throws.
-            if (this.ContainsKey(key))
-            {
-                return this[key];
-            }
-            return default(TValue);
+            // Reads once, so a key that another thread removes meanwhile gives null, not a throw.
+            TValue item = default(TValue);
+            this.dictionary.TryGetValue(key, out item);
+            return item;
         }
 
         /// <summary>
-        /// Any exception from the lookup, including the race above or a null key, yields null
-        /// instead.
+        /// Any exception from the lookup, such as for a null key, yields null instead.
         /// </summary>
         public TValue GetValueSafely(TKey key)
         {
