@@ -172,6 +172,16 @@ public class FrameworkCommonTests
     }
 
     [Fact]
+    public void ValidationErrorsAddedToThemselvesAreRepeated()
+    {
+        ValidationErrors errors = new ValidationErrors();
+        errors.Add("first");
+        errors.Add("second");
+        errors.Add(errors);
+        Assert.Equal("first\r\nsecond\r\nfirst\r\nsecond", errors.ToString());
+    }
+
+    [Fact]
     public void ValueObjectCollectionTracksItsItemsChangesAndValidation()
     {
         Item item = new Item { Error = "bad" };

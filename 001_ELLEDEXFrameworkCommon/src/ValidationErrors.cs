@@ -43,7 +43,8 @@ namespace ELLEDEX.Framework.Common
         {
             // Null is ignored, so callers may pass a Validate result straight in.
             if (errors == null) return;
-            // Merging a set into itself would change it while it is being enumerated.
+            // A set merged into itself is copied first, so it is not changed while it is enumerated.
+            if (errors == this) errors = new ValidationErrors(this);
             foreach (ValidationError error in errors) this.Add(error);
         }
 
