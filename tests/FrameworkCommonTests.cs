@@ -206,4 +206,16 @@ public class FrameworkCommonTests
         Assert.True(items.WasChanged);
         Assert.False(items.Validated);
     }
+
+    [Fact]
+    public void ValueObjectCollectionRemoveAtOutOfRangeKeepsItsState()
+    {
+        Items items = new Items();
+        items.Collection.Add(new Item());
+        items.Validate();
+        items.MarkUnchanged();
+        Assert.Throws<ArgumentOutOfRangeException>(() => items.RemoveAt(1));
+        Assert.False(items.WasChanged);
+        Assert.True(items.Validated);
+    }
 }

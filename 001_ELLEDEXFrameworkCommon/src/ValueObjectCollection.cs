@@ -89,14 +89,13 @@ namespace ELLEDEX.Framework.Common
         }
 
         /// <summary>
-        /// Flags are reset before removal, so an out-of-range index still leaves the collection
-        /// marked changed and unvalidated.
+        /// Flags are reset after removal, so an out-of-range index leaves the collection as it was.
         /// </summary>
         public void RemoveAt(int index)
         {
+            this.Collection.RemoveAt(index);
             this.wasChanged = true;
             this.validated = false;
-            this.Collection.RemoveAt(index);
         }
 
         // default IEnumerable behavior
