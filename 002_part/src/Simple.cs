@@ -17,10 +17,7 @@ namespace ELLEDEX.Framework.Utils.Log
 
         public void Write(string text)
         {
-            lock (this)
-            {
-                File.AppendAllText(this.fileName, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + text + Environment.NewLine);
-            }
+            File.AppendAllText(this.fileName, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + text + Environment.NewLine);
         }
     }
 }
