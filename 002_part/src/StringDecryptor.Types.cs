@@ -1,8 +1,9 @@
 using System;
 
 // The types that StringDecryptor uses, in the plainest form that compiles. They belong to the
-// hidden-string machinery, whose string table resource is not part of this source: DecodeString
-// stops before it reaches them, and nothing here decodes, encodes or holds any string.
+// hidden-string machinery, whose string table resource is not part of this source: RuntimeFlags
+// only marks the caller in the static constructor, DecodeString stops before it reaches the others,
+// and nothing here decodes, encodes or holds any string.
 static internal partial class StringDecryptor
 {
     [Flags]
