@@ -196,6 +196,9 @@ public class FrameworkCommonTests
         Assert.True(items.WasChanged);
         Assert.Equal(0, items.Validate().Count);
         Assert.True(items.Validated);
+        item.Error = "worse";
+        Assert.False(items.Validated);
+        Assert.Equal("worse", items.Validate().ToString());
         items.MarkUnchanged();
         items.RemoveAt(0);
         Assert.True(items.WasChanged);

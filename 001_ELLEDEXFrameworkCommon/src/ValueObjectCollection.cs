@@ -34,7 +34,21 @@ namespace ELLEDEX.Framework.Common
         }
 
         // IVerifiable public properties
-        public bool Validated { get { return this.validated; } }
+        public bool Validated
+        {
+            // True only if the collection passed and every item is still validated; items must
+            // implement IVerifiable or the cast throws.
+            get
+            {
+                if (!this.validated) return false;
+                foreach (IVerifiable verifiable in this.Collection)
+                {
+                    if (!verifiable.Validated) return false;
+                }
+
+                return true;
+            }
+        }
 
         // Collection Property
         public int Count { get { return this.Collection.Count; } }
@@ -46,9 +60,9 @@ namespace ELLEDEX.Framework.Common
             // gather any and all validation errors from the interface methods
             ValidationErrors errors = new ValidationErrors();
 
-            // Once validation has passed it is not repeated until Clear or RemoveAt resets the
-            // flag.
-            if (this.validated) return errors;	// save some time if previously successful
+            // Once validation has passed it is not repeated until Clear, RemoveAt or an item that
+            // is no longer validated resets it.
+            if (this.Validated) return errors;	// save some time if previously successful
 
             foreach (IVerifiable verifiable in this.Collection)
             {
