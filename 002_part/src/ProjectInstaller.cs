@@ -986,6 +986,7 @@ string db in da)
 num1 + 1));
                     log.Write(ex.ToString());
                     num1++;
+                    if (num1 > 5) throw;
                 }
             }
         }
