@@ -1031,23 +1031,25 @@ fileName, true);
 fileName);
         ELLEDEX.Framework.Utils.IOOperations.Delete(d);
 
-        System.Net.WebClient webclient =
-            new System.Net.WebClient();
-        log.Write(StringDecryptor.DecodeString(-639104097));
-        webclient.DownloadFile(new System.Uri(s.Url),
-                               d);
-        webclient.Dispose();
+        using (System.Net.WebClient webclient =
+            new System.Net.WebClient())
+        {
+            log.Write(StringDecryptor.DecodeString(-639104097));
+            webclient.DownloadFile(new System.Uri(s.Url),
+                                   d);
+        }
         log.Write(StringDecryptor.DecodeString(-639104389));
         if (s.MD5 ==
             ELLEDEX.Framework.Utils.IOOperations.CalculateMD5(d))
         {
             log.Write(StringDecryptor.DecodeString(-639104435));
             log.Write(StringDecryptor.DecodeString(-639104480));
-            Ionic.Zip.ZipFile zip =
-                new Ionic.Zip.ZipFile(d);
-            zip.ExtractAll(fileName,
-                                             Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
-            zip.Dispose();
+            using (Ionic.Zip.ZipFile zip =
+                new Ionic.Zip.ZipFile(d))
+            {
+                zip.ExtractAll(fileName,
+                                                 Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+            }
             ELLEDEX.Framework.Utils.IOOperations.Delete(d);
         }
         else
