@@ -1064,27 +1064,29 @@ fileName, true);
     private void ReadCurrentVersion()
     {
         log.Write(StringDecryptor.DecodeString(-639104268));
-        System.Data.SqlClient.SqlConnection
+        using (System.Data.SqlClient.SqlConnection
             s =
                 new System.Data.SqlClient.SqlConnection(
-                    AppSettings.ConnectionString());
-        s.Open();
-        System.Data.SqlClient.SqlCommand
-            command =
-                new System.Data.SqlClient.SqlCommand(
-                    StringDecryptor.DecodeString(-639104293), s);
-        object result =
-            command.ExecuteScalar();
-        if (result != null)
+                    AppSettings.ConnectionString()))
         {
-            currentVersion = result.ToString();
-        }
-        else
-        {
-            currentVersion = StringDecryptor.DecodeString(-639104672);
-        }
+            s.Open();
+            System.Data.SqlClient.SqlCommand
+                command =
+                    new System.Data.SqlClient.SqlCommand(
+                        StringDecryptor.DecodeString(-639104293), s);
+            object result =
+                command.ExecuteScalar();
+            if (result != null)
+            {
+                currentVersion = result.ToString();
+            }
+            else
+            {
+                currentVersion = StringDecryptor.DecodeString(-639104672);
+            }
 
-        s.Close();
+            s.Close();
+        }
         log.Write(StringDecryptor.DecodeString(-639104664) + currentVersion);
     }
 
@@ -1092,33 +1094,35 @@ fileName, true);
     {
         log.Write(StringDecryptor.DecodeString(-639104722) + s +
                              StringDecryptor.DecodeString(-639104227));
-        System.Data.SqlClient.SqlConnection
+        using (System.Data.SqlClient.SqlConnection
             sqlconnection
                 =
                 new System.Data.SqlClient.SqlConnection(
-                    AppSettings.ConnectionString());
-        sqlconnection.Open();
-        s = s.Replace(StringDecryptor.DecodeString(-639104746), StringDecryptor.DecodeString(-639104740));
-        string[] sa = s.Split(
-            '$');
-
-        foreach (string s1 in sa)
+                    AppSettings.ConnectionString()))
         {
-            string q = s1.Trim();
-            if (q.Length > 0)
-            {
-                log.Write(StringDecryptor.DecodeString(-639104540) + q +
-                                     StringDecryptor.DecodeString(-639104227));
-                System.Data.SqlClient.SqlCommand
-                    s2 =
-                        new System.Data.SqlClient.SqlCommand(q,
-                                                             sqlconnection);
-                                                s2.ExecuteNonQuery();
-                log.Write(StringDecryptor.DecodeString(-639104513));
-            }
-        }
+            sqlconnection.Open();
+            s = s.Replace(StringDecryptor.DecodeString(-639104746), StringDecryptor.DecodeString(-639104740));
+            string[] sa = s.Split(
+                '$');
 
-        sqlconnection.Close();
+            foreach (string s1 in sa)
+            {
+                string q = s1.Trim();
+                if (q.Length > 0)
+                {
+                    log.Write(StringDecryptor.DecodeString(-639104540) + q +
+                                         StringDecryptor.DecodeString(-639104227));
+                    System.Data.SqlClient.SqlCommand
+                        s2 =
+                            new System.Data.SqlClient.SqlCommand(q,
+                                                                 sqlconnection);
+                                                    s2.ExecuteNonQuery();
+                    log.Write(StringDecryptor.DecodeString(-639104513));
+                }
+            }
+
+            sqlconnection.Close();
+        }
         log.Write(StringDecryptor.DecodeString(-639104722) + s +
                              StringDecryptor.DecodeString(-639104545));
     }
@@ -1127,29 +1131,31 @@ fileName, true);
     {
         log.Write(StringDecryptor.DecodeString(-639104590) + s +
                              StringDecryptor.DecodeString(-639104227));
-        System.Data.SqlClient.SqlConnection
+        using (System.Data.SqlClient.SqlConnection
             d =
                 new System.Data.SqlClient.SqlConnection(
-                    AppSettings.ConnectionString());
-        d.Open();
-        string na = string.Empty;
-        if (currentVersion == StringDecryptor.DecodeString(-639104672))
+                    AppSettings.ConnectionString()))
         {
-            na = StringDecryptor.DecodeString(-639104618) + s +
-                     StringDecryptor.DecodeString(-639104972);
+            d.Open();
+            string na = string.Empty;
+            if (currentVersion == StringDecryptor.DecodeString(-639104672))
+            {
+                na = StringDecryptor.DecodeString(-639104618) + s +
+                         StringDecryptor.DecodeString(-639104972);
+            }
+            else
+            {
+                na = StringDecryptor.DecodeString(-639105017) + s +
+                         StringDecryptor.DecodeString(-639104782);
+            }
+            System.Data.SqlClient.SqlCommand
+                w =
+                    new System.Data.SqlClient.SqlCommand(na,
+                                                         d);
+            w.ExecuteNonQuery();
+            currentVersion = s;
+            d.Close();
         }
-        else
-        {
-            na = StringDecryptor.DecodeString(-639105017) + s +
-                     StringDecryptor.DecodeString(-639104782);
-        }
-        System.Data.SqlClient.SqlCommand
-            w =
-                new System.Data.SqlClient.SqlCommand(na,
-                                                     d);
-        w.ExecuteNonQuery();
-        currentVersion = s;
-        d.Close();
         log.Write(StringDecryptor.DecodeString(-639104590) + s +
                              StringDecryptor.DecodeString(-639104807));
     }
