@@ -892,25 +892,23 @@ StringDecryptor.DecodeString(-639103808));
         log.Write(StringDecryptor.DecodeString(-639103816));
     }
 
-    private void CopyToInstallFolder(string s)
+    private void CopyToInstallFolder(string sourceFolder)
     {
-        string d = string.Empty;
+        string destinationFolder = string.Empty;
 
         if (ELLEDEX.Framework.Utils.IOOperations.FolderExist(
             StringDecryptor.DecodeString(-639103848)))
         {
-            d = StringDecryptor.DecodeString(-639103848);
+            destinationFolder = StringDecryptor.DecodeString(-639103848);
         }
         else
         {
-            d = AppSettings.InstallPath();
-            string[] da = d.Split(
-'\\');
+            destinationFolder = AppSettings.InstallPath();
+            string[] folders = destinationFolder.Split('\\');
             int parts = 0;
-            foreach (
-string db in da)
+            foreach (string folder in folders)
             {
-                if (db.Trim().Length > 0)
+                if (folder.Trim().Length > 0)
                 {
                     parts++;
                 }
@@ -921,72 +919,55 @@ string db in da)
                 throw new System.Exception(
                     StringDecryptor.DecodeString(-639104146));
             }
-            d = string.Empty;
+            destinationFolder = string.Empty;
             for (int index = 0; index < parts - 1; index++)
             {
-                d = string.Concat(d, da[index], StringDecryptor.DecodeString(-639103663));
+                destinationFolder = string.Concat(destinationFolder, folders[index], StringDecryptor.DecodeString(-639103663));
             }
         }
 
-        if (d.Trim().Length == 0)
+        if (destinationFolder.Trim().Length == 0)
         {
             throw new System.Exception(
                 StringDecryptor.DecodeString(-639104170));
         }
 
-        System.IO.DirectoryInfo
-            s1 =
-                new System.IO.DirectoryInfo(s);
-        System.IO.DirectoryInfo
-            d1 =
-                new System.IO.DirectoryInfo(d);
+        System.IO.DirectoryInfo source = new System.IO.DirectoryInfo(sourceFolder);
+        System.IO.DirectoryInfo destination = new System.IO.DirectoryInfo(destinationFolder);
 
-        CopyDirectory(s1, d1);
+        CopyDirectory(source, destination);
     }
 
-    private void CopyDirectory(System.IO.DirectoryInfo
-        s,
-                    System.IO.DirectoryInfo
-                        d)
+    private void CopyDirectory(System.IO.DirectoryInfo source, System.IO.DirectoryInfo destination)
     {
-        log.Write(StringDecryptor.DecodeString(-639104203) + s.ToString() +
+        log.Write(StringDecryptor.DecodeString(-639104203) + source.ToString() +
                              StringDecryptor.DecodeString(-639104240) +
-                             d.ToString() + StringDecryptor.DecodeString(-639104227));
+                             destination.ToString() + StringDecryptor.DecodeString(-639104227));
 
-        foreach
-    ( System.IO.DirectoryInfo source in s.GetDirectories())
+        foreach (System.IO.DirectoryInfo folder in source.GetDirectories())
         {
-            CopyDirectory(source,
-                            d.CreateSubdirectory(source.Name)
-);
+            CopyDirectory(folder, destination.CreateSubdirectory(folder.Name));
         }
 
-        foreach
-( System.IO.FileInfo destination in s.GetFiles())
+        foreach (System.IO.FileInfo file in source.GetFiles())
         {
-            int num1 = 0;
+            int tries = 0;
             bool result = false;
-            while (
-!result && num1 <= 5)
+            while (!result && tries <= 5)
             {
                 try
                 {
-                    log.Write(StringDecryptor.DecodeString(
--639104024) + destination.ToString() +
+                    log.Write(StringDecryptor.DecodeString(-639104024) + file.ToString() +
     StringDecryptor.DecodeString(-639104227));
-                    destination.CopyTo(
-                        System.IO.Path.Combine(d.FullName,
-                                               destination.Name),
-                        true);
+                    file.CopyTo(System.IO.Path.Combine(destination.FullName, file.Name), true);
                     result = true;
                 }
                 catch (System.Exception ex)
                 {
-                    System.Threading.Thread.Sleep(1000 * (
-num1 + 1));
+                    System.Threading.Thread.Sleep(1000 * (tries + 1));
                     log.Write(ex.ToString());
-                    num1++;
-                    if (num1 > 5) throw;
+                    tries++;
+                    if (tries > 5) throw;
                 }
             }
         }
