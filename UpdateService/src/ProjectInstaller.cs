@@ -973,27 +973,27 @@ StringDecryptor.DecodeString(-639103808));
         }
     }
 
-    private void RunDatabaseScripts(string s, string version)
+    private void RunDatabaseScripts(string scriptFolder, string version)
     {
-        int i =
+        int installed =
             int.Parse(currentVersion);
-        int value =
+        int target =
             int.Parse(version);
-        int num = 0;
+        int scripts = 0;
 
-        for (int j = i + 1; j <= value; j++)
+        for (int j = installed + 1; j <= target; j++)
         {
-            string fileName = s + j.ToString();
+            string fileName = scriptFolder + j.ToString();
             if (ELLEDEX.Framework.Utils.IOOperations.FileExists(fileName))
             {
-                num++;
+                scripts++;
                 ExecuteScript(ELLEDEX.Framework.Utils.IOOperations.
                     Read(fileName));
             }
             SaveVersion(j.ToString());
         }
 
-        if (num == 0)
+        if (scripts == 0)
         {
             log.Write(StringDecryptor.DecodeString(-639104003));
         }
@@ -1001,43 +1001,43 @@ StringDecryptor.DecodeString(-639103808));
 
     private void
         DownloadUpdate(ServerUpdate.ServerUpdate.LatestServerInfo
-        s)
+        info)
     {
-        string fileName = GetApplicationFolder() + StringDecryptor.DecodeString(-639103956);
-        string d = fileName + StringDecryptor.DecodeString(-639104086);
+        string folder = GetApplicationFolder() + StringDecryptor.DecodeString(-639103956);
+        string zipFileName = folder + StringDecryptor.DecodeString(-639104086);
         log.Write(StringDecryptor.DecodeString(-639104069));
         ELLEDEX.Framework.Utils.IOOperations.DeleteFolder(
-fileName, true);
+folder, true);
         ELLEDEX.Framework.Utils.IOOperations.CreateFolder(
-fileName);
-        ELLEDEX.Framework.Utils.IOOperations.Delete(d);
+folder);
+        ELLEDEX.Framework.Utils.IOOperations.Delete(zipFileName);
 
         using (System.Net.WebClient webclient =
             new System.Net.WebClient())
         {
             log.Write(StringDecryptor.DecodeString(-639104097));
-            webclient.DownloadFile(new System.Uri(s.Url),
-                                   d);
+            webclient.DownloadFile(new System.Uri(info.Url),
+                                   zipFileName);
         }
         log.Write(StringDecryptor.DecodeString(-639104389));
-        if (s.MD5 ==
-            ELLEDEX.Framework.Utils.IOOperations.CalculateMD5(d))
+        if (info.MD5 ==
+            ELLEDEX.Framework.Utils.IOOperations.CalculateMD5(zipFileName))
         {
             log.Write(StringDecryptor.DecodeString(-639104435));
             log.Write(StringDecryptor.DecodeString(-639104480));
             using (Ionic.Zip.ZipFile zip =
-                new Ionic.Zip.ZipFile(d))
+                new Ionic.Zip.ZipFile(zipFileName))
             {
-                zip.ExtractAll(fileName,
+                zip.ExtractAll(folder,
                                                  Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
             }
-            ELLEDEX.Framework.Utils.IOOperations.Delete(d);
+            ELLEDEX.Framework.Utils.IOOperations.Delete(zipFileName);
         }
         else
         {
             log.Write(StringDecryptor.DecodeString(-639104450));
             ELLEDEX.Framework.Utils.IOOperations.DeleteFolder(
-fileName, true);
+folder, true);
             throw new System.Exception(StringDecryptor.DecodeString(-639104481));
         }
     }
