@@ -878,15 +878,15 @@ GetApplicationFolder() + StringDecryptor.DecodeString(-639103956), true);
     {
         log.Write(StringDecryptor.DecodeString(-639103978));
 
-        System.Diagnostics.Process[] p =
+        System.Diagnostics.Process[] processes =
             System.Diagnostics.Process.GetProcessesByName(
 StringDecryptor.DecodeString(-639103808));
 
-        foreach (System.Diagnostics.Process p1 in p)
+        foreach (System.Diagnostics.Process process in processes)
         {
-            log.Write(p1.ProcessName + StringDecryptor.DecodeString(-639103787));
-            p1.Kill();
-            log.Write(p1.ProcessName + StringDecryptor.DecodeString(-639103835));
+            log.Write(process.ProcessName + StringDecryptor.DecodeString(-639103787));
+            process.Kill();
+            log.Write(process.ProcessName + StringDecryptor.DecodeString(-639103835));
         }
 
         log.Write(StringDecryptor.DecodeString(-639103816));
@@ -1046,15 +1046,15 @@ folder, true);
     {
         log.Write(StringDecryptor.DecodeString(-639104268));
         using (System.Data.SqlClient.SqlConnection
-            s =
+            connection =
                 new System.Data.SqlClient.SqlConnection(
                     AppSettings.ConnectionString()))
         {
-            s.Open();
+            connection.Open();
             System.Data.SqlClient.SqlCommand
                 command =
                     new System.Data.SqlClient.SqlCommand(
-                        StringDecryptor.DecodeString(-639104293), s);
+                        StringDecryptor.DecodeString(-639104293), connection);
             object result =
                 command.ExecuteScalar();
             if (result != null)
@@ -1066,78 +1066,77 @@ folder, true);
                 currentVersion = StringDecryptor.DecodeString(-639104672);
             }
 
-            s.Close();
+            connection.Close();
         }
         log.Write(StringDecryptor.DecodeString(-639104664) + currentVersion);
     }
 
-    private void ExecuteScript(string s)
+    private void ExecuteScript(string script)
     {
-        log.Write(StringDecryptor.DecodeString(-639104722) + s +
+        log.Write(StringDecryptor.DecodeString(-639104722) + script +
                              StringDecryptor.DecodeString(-639104227));
         using (System.Data.SqlClient.SqlConnection
-            sqlconnection
-                =
+            connection =
                 new System.Data.SqlClient.SqlConnection(
                     AppSettings.ConnectionString()))
         {
-            sqlconnection.Open();
-            s = s.Replace(StringDecryptor.DecodeString(-639104746), StringDecryptor.DecodeString(-639104740));
-            string[] sa = s.Split(
+            connection.Open();
+            script = script.Replace(StringDecryptor.DecodeString(-639104746), StringDecryptor.DecodeString(-639104740));
+            string[] statements = script.Split(
                 '$');
 
-            foreach (string s1 in sa)
+            foreach (string statement in statements)
             {
-                string q = s1.Trim();
-                if (q.Length > 0)
+                string query = statement.Trim();
+                if (query.Length > 0)
                 {
-                    log.Write(StringDecryptor.DecodeString(-639104540) + q +
+                    log.Write(StringDecryptor.DecodeString(-639104540) + query +
                                          StringDecryptor.DecodeString(-639104227));
                     System.Data.SqlClient.SqlCommand
-                        s2 =
-                            new System.Data.SqlClient.SqlCommand(q,
-                                                                 sqlconnection);
-                                                    s2.ExecuteNonQuery();
+                        command =
+                            new System.Data.SqlClient.SqlCommand(query,
+                                                                 connection);
+                    command.ExecuteNonQuery();
                     log.Write(StringDecryptor.DecodeString(-639104513));
                 }
             }
 
-            sqlconnection.Close();
+            connection.Close();
         }
-        log.Write(StringDecryptor.DecodeString(-639104722) + s +
+        log.Write(StringDecryptor.DecodeString(-639104722) + script +
                              StringDecryptor.DecodeString(-639104545));
     }
 
-    private void SaveVersion(string s)
+    private void SaveVersion(string version)
     {
-        log.Write(StringDecryptor.DecodeString(-639104590) + s +
+        log.Write(StringDecryptor.DecodeString(-639104590) + version +
                              StringDecryptor.DecodeString(-639104227));
         using (System.Data.SqlClient.SqlConnection
-            d =
+            connection =
                 new System.Data.SqlClient.SqlConnection(
                     AppSettings.ConnectionString()))
         {
-            d.Open();
-            string na = string.Empty;
+            connection.Open();
+            string query = string.Empty;
             if (currentVersion == StringDecryptor.DecodeString(-639104672))
             {
-                na = StringDecryptor.DecodeString(-639104618) + s +
+                query = StringDecryptor.DecodeString(-639104618) + version +
                          StringDecryptor.DecodeString(-639104972);
             }
             else
             {
-                na = StringDecryptor.DecodeString(-639105017) + s +
+                query = StringDecryptor.DecodeString(-639105017) + version +
                          StringDecryptor.DecodeString(-639104782);
             }
             System.Data.SqlClient.SqlCommand
-                w =
-                    new System.Data.SqlClient.SqlCommand(na,
-                                                         d);
-            w.ExecuteNonQuery();
-            currentVersion = s;
-            d.Close();
+                command =
+                    new System.Data.SqlClient.SqlCommand(query,
+                                                         connection);
+            command.ExecuteNonQuery();
+            currentVersion = version;
+            connection.Close();
         }
-        log.Write(StringDecryptor.DecodeString(-639104590) + s +
+        log.Write(StringDecryptor.DecodeString(-639104590) + version +
                              StringDecryptor.DecodeString(-639104807));
     }
 
