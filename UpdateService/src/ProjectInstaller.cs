@@ -1153,20 +1153,20 @@ static internal class ResourceCipher
         byte first = key[1];
         int length = data.Length;
         byte previous = (byte)(length + 11 ^ first + 7);
-        uint num = (key[0] | (uint)key[2] << 8) + ((uint)previous << 3);
-        ushort num2 = 0;
+        uint random = (key[0] | (uint)key[2] << 8) + ((uint)previous << 3);
+        ushort bits = 0;
         for (int i = 0; i < length; i++)
         {
             if ((i & 1) == 0)
             {
-                num = num * 214013u + 2531011u;
-                num2 = (ushort)(num >> 16);
+                random = random * 214013u + 2531011u;
+                bits = (ushort)(random >> 16);
             }
-            byte num3 = (byte)num2;
-            num2 >>= 8;
-            byte num4 = data[i];
-            data[i] = (byte)(num4 ^ first ^ previous + 3 ^ num3);
-            previous = num4;
+            byte mask = (byte)bits;
+            bits >>= 8;
+            byte current = data[i];
+            data[i] = (byte)(current ^ first ^ previous + 3 ^ mask);
+            previous = current;
         }
         return data;
     }
