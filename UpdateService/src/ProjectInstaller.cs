@@ -213,19 +213,19 @@ static internal partial class StringDecryptor
     {
         int di = 0;
         int sr = 0;
-        int sm = (int)128;
+        int sm = 128;
         int j = dest.Length;
         while (di < j)
         {
             if ((sm = sm << 1) == 256)
             {
                 sm = 1;
-                sr = ((int)source[pos++]);
+                sr = source[pos++];
             }
             if ((sr & sm) != 0)
             {
-                int lm = (((int)source[pos]) >> 2) + 3;
-                int md = ((((int)source[pos]) << 8) | ((int)source[pos + 1])) & 1023;
+                int lm = (source[pos] >> 2) + 3;
+                int md = (source[pos] << 8 | source[pos + 1]) & 1023;
                 pos += 2;
                 int op = di - md;
                 if (op < 0)
@@ -235,12 +235,12 @@ static internal partial class StringDecryptor
 
                 while (--lm >= 0 && di < j)
                 {
-                    dest[di++] = (byte)dest[op++];
+                    dest[di++] = dest[op++];
                 }
             }
             else
             {
-                dest[di++] = (byte)source[pos++];
+                dest[di++] = source[pos++];
             }
         }
     }
@@ -319,7 +319,7 @@ static internal partial class StringDecryptor
                     }
                     else
                     {
-                        sharedKey = reader.ReadBytes((int)keySize);
+                        sharedKey = reader.ReadBytes(keySize);
                     }
                     AssemblyName assemblyName;
                     try
@@ -345,10 +345,10 @@ static internal partial class StringDecryptor
                     int hash = start * (1659436677 - seed + salt) % (seed + -1631689707 - salt);
                     SequenceHost.IntIteratorOne sequence = new SequenceHost.IntIteratorOne((1388351524 ^ seed) + salt);
                     sequence.index = hash;
-                    ISequenceCursor<int> cursor = ((ISequence<int>)sequence).GetCursor();
+                    ISequenceCursor<int> cursor = sequence.GetCursor();
                     try
                     {
-                        while (((IStepper)cursor).MoveNext())
+                        while (cursor.MoveNext())
                         {
                             int value = cursor.GetCurrent();
                             hash ^= value - step;
@@ -385,7 +385,7 @@ static internal partial class StringDecryptor
                 }
                 int position = id ^ 609337345 - seed - salt ^ mixed;
                 position ^= seed + -1776537283 ^ salt;
-                reader.GetStream().Position = (long)position;
+                reader.GetStream().Position = position;
                 if (sharedKey != null)
                 {
                     key = sharedKey;
@@ -407,7 +407,7 @@ static internal partial class StringDecryptor
                     }
                     else
                     {
-                        key = reader.ReadBytes((int)keyLength);
+                        key = reader.ReadBytes(keyLength);
                         for (int i = 0; i != key.Length; i++)
                         {
                             key[i] ^= (byte)(mixedKey >> ((3 & i) << 3));
