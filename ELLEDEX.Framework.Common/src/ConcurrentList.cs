@@ -55,8 +55,7 @@ namespace ELLEDEX.Framework.Common
         public List<TKey> GetKeys()
         {
             List<TKey> keys = new List<TKey>();
-            ICollection<TKey> enumeration = this.dictionary.Keys;
-            foreach (TKey key in enumeration)
+            foreach (TKey key in this.dictionary.Keys)
             {
                 keys.Add(key);
             }
@@ -66,8 +65,7 @@ namespace ELLEDEX.Framework.Common
         public List<TValue> GetValues()
         {
             List<TValue> values = new List<TValue>();
-            ICollection<TValue> enumeration = this.dictionary.Values;
-            foreach (TValue value in enumeration)
+            foreach (TValue value in this.dictionary.Values)
             {
                 values.Add(value);
             }

@@ -932,10 +932,7 @@ StringDecryptor.DecodeString(-639103808));
                 StringDecryptor.DecodeString(-639104170));
         }
 
-        System.IO.DirectoryInfo source = new System.IO.DirectoryInfo(sourceFolder);
-        System.IO.DirectoryInfo destination = new System.IO.DirectoryInfo(destinationFolder);
-
-        CopyDirectory(source, destination);
+        CopyDirectory(new System.IO.DirectoryInfo(sourceFolder), new System.IO.DirectoryInfo(destinationFolder));
     }
 
     private void CopyDirectory(System.IO.DirectoryInfo source, System.IO.DirectoryInfo destination)
